@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using GALREVAN.EmailService.Client.Configs;
 using GALREVAN.EmailService.Models;
+using GALREVAN.Framework.Configuration;
 using GALREVAN.Framework.ApiUtils.Responses;
 using System;
 using System.Net.Http;
