@@ -13,7 +13,7 @@ public class EmailServiceClientTests
 {
     static readonly Guid App = Guid.NewGuid();
 
-    // An email service on 127.0.0.1 that takes one request at a time and answers with a given body.
+    // The email service's place on 127.0.0.1; Send takes each request and answers it.
     static HttpListener Listen(out string url)
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
