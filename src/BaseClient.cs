@@ -26,6 +26,7 @@ namespace GALREVAN.EmailService.Client
             // first so that one value per header stays across repeated calls.
             Client.DefaultRequestHeaders.Remove("X-ApplicationId");
             Client.DefaultRequestHeaders.Add("X-ApplicationId", applicationId.ToString());
+            Client.DefaultRequestHeaders.Remove("X-PublicKey");
             // Authorization precedence is APIKey, then BasicAuthKey, then a Bearer token built
             // from PublicKey.
             if (!string.IsNullOrEmpty(emailSettings.APIKey))

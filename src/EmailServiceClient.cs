@@ -19,6 +19,7 @@ namespace GALREVAN.EmailService.Client
     public class EmailServiceClient : BaseClient, IEmailServiceClient
     {
         private string baseUrl = "/v1/emails";
+        private readonly object headersLock = new object();
 
         public EmailServiceClient(IConfiguration configuration, EmailServiceClientSettings settings) : base(configuration, settings)
         {
@@ -30,14 +31,20 @@ namespace GALREVAN.EmailService.Client
             // follow one configuration for the given application id.
             string url = BuildUrl(applicationId, baseUrl + "/send");
             // Headers live on the shared Client. Under the singleton registration, calls for
-            // different applications rewrite them in turn.
-            BuildHttpClient(applicationId);
-            // Properties are written in camelCase, which is the JSON shape the service receives.
-            var settings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
-            var data = new StringContent(JsonConvert.SerializeObject(model, settings), Encoding.UTF8, "application/json");
+            // different applications rewrite them in turn, so each call sets them and starts its
+            // post, which copies them into the request, under one lock.
+            Task<HttpResponseMessage> sending;
+            lock (headersLock)
+            {
+                BuildHttpClient(applicationId);
+                // Properties are written in camelCase, which is the JSON shape the service receives.
+                var settings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
+                var data = new StringContent(JsonConvert.SerializeObject(model, settings), Encoding.UTF8, "application/json");
+                sending = Client.PostAsync(url, data);
+            }
             // The status code is not checked, so the body is deserialized whether or not the call
             // succeeded.
-            var result = await Client.PostAsync(url, data);
+            var result = await sending;
             string resultContent = await result.Content.ReadAsStringAsync();
             return JsonConvert.DeserializeObject<Response>(resultContent);
         }
@@ -49,6 +56,7 @@ namespace GALREVAN.EmailService.Client
 
             Client.DefaultRequestHeaders.Remove("X-ApplicationId");
             Client.DefaultRequestHeaders.Add("X-ApplicationId", applicationId.ToString());
+            Client.DefaultRequestHeaders.Remove("X-PublicKey");
             if (!string.IsNullOrEmpty(emailSettings.APIKey))
             {
                 Client.DefaultRequestHeaders.Remove("Authorization");

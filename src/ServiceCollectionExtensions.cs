@@ -9,8 +9,8 @@ namespace GALREVAN.EmailService.Client
         public static IServiceCollection RegisterEmailServiceClient(this IServiceCollection services,IConfiguration configuration)
         {
             // The "EmailServiceClientSettings" section supplies the fallback defaults. A missing
-            // section yields null here.
-            var settings = configuration.GetSection("EmailServiceClientSettings").Get<EmailServiceClientSettings>();
+            // section yields empty defaults, so that per-application sections can stand alone.
+            var settings = configuration.GetSection("EmailServiceClientSettings").Get<EmailServiceClientSettings>() ?? new EmailServiceClientSettings();
 
             services.AddSingleton(typeof(EmailServiceClientSettings), settings);
             // As a singleton, one client instance and its header state serve every caller.

@@ -98,6 +98,21 @@ public class EmailServiceClientTests
     }
 
     [Fact]
+    public async Task ApplicationSectionsAlone_Register_AndCarryNoOtherApplicationsHeaders()
+    {
+        using var listener = Listen(out var url);
+        var apiKeyApp = Guid.NewGuid();
+        var client = Register(($"{App}:ServiceBaseUrl", url), ($"{App}:PublicKey", "pub"),
+            ($"{apiKeyApp}:ServiceBaseUrl", url), ($"{apiKeyApp}:APIKey", "key"));
+
+        await Send(client, listener, App);
+        var request = (await Send(client, listener, apiKeyApp)).Request;
+
+        Assert.Equal("key", request.Headers["Authorization"]);
+        Assert.Null(request.Headers["X-PublicKey"]);
+    }
+
+    [Fact]
     public async Task FailureStatus_IsStillReadIntoTheResponse()
     {
         using var listener = Listen(out var url);
