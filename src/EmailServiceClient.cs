@@ -30,6 +30,9 @@ namespace GALREVAN.EmailService.Client
             // The URL is resolved from the same per-application settings as the headers, so both
             // follow one configuration for the given application id.
             string url = BuildUrl(applicationId, baseUrl + "/send");
+            // Properties are written in camelCase, which is the JSON shape the service receives.
+            var settings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
+            var data = new StringContent(JsonConvert.SerializeObject(model, settings), Encoding.UTF8, "application/json");
             // Headers live on the shared Client. Under the singleton registration, calls for
             // different applications rewrite them in turn, so each call sets them and starts its
             // post, which copies them into the request, under one lock.
@@ -37,9 +40,6 @@ namespace GALREVAN.EmailService.Client
             lock (headersLock)
             {
                 BuildHttpClient(applicationId);
-                // Properties are written in camelCase, which is the JSON shape the service receives.
-                var settings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
-                var data = new StringContent(JsonConvert.SerializeObject(model, settings), Encoding.UTF8, "application/json");
                 sending = Client.PostAsync(url, data);
             }
             // The status code is not checked, so the body is deserialized whether or not the call
