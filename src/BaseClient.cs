@@ -32,12 +32,12 @@ namespace GALREVAN.EmailService.Client
             if (!string.IsNullOrEmpty(emailSettings.APIKey))
             {
                 Client.DefaultRequestHeaders.Remove("Authorization");
-                Client.DefaultRequestHeaders.Add("Authorization", emailSettings.APIKey ?? "");
+                Client.DefaultRequestHeaders.Add("Authorization", emailSettings.APIKey);
             }
             else if (!string.IsNullOrEmpty(emailSettings.BasicAuthKey))
             {
                 Client.DefaultRequestHeaders.Remove("Authorization");
-                Client.DefaultRequestHeaders.Add("Authorization", emailSettings.BasicAuthKey ?? "");
+                Client.DefaultRequestHeaders.Add("Authorization", emailSettings.BasicAuthKey);
             }
             else
             {
