@@ -41,7 +41,6 @@ namespace GALREVAN.EmailService.Client
             }
             else
             {
-                Client.DefaultRequestHeaders.Remove("X-PublicKey");
                 Client.DefaultRequestHeaders.Add("X-PublicKey", emailSettings.PublicKey);
                 Client.DefaultRequestHeaders.Remove("Authorization");
                 Client.DefaultRequestHeaders.Add("Authorization", "Bearer " + emailSettings.PublicKey);
